@@ -11,11 +11,13 @@ namespace CatgoryCorpusBuilder
     {
         static string basedir = @"C:\Users\OBTELOR\Documents\Visual Studio 2010\Projects\ConsoleApplication1\ConsoleApplication1\bin\Debug\Top";
         static int leveldeep = 4;
+        static string top = Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar;
         static Queue<string> q = new Queue<string>(100000);
         static Dictionary<string, Corpus> Corpuses = new Dictionary<string, Corpus>();
         static List<string> donethreads = new List<string>();
         static void Main(string[] args)
         {
+            if (args.Length > 0) basedir = args[0];
             var works = Directory.GetDirectories(basedir);
             foreach (var w in works)
                 q.Enqueue(w);
@@ -31,10 +33,10 @@ namespace CatgoryCorpusBuilder
 
         private static void loadrec(Corpus crp, string cat, string dir, bool exclude)
         {
-            var dirp = (dir.Contains("\\Top\\") == false ? dir : dir.Split(new string[] { "\\Top\\" }, StringSplitOptions.None)[1]);
-            string catp = cat.Contains("\\Top\\") == false ? cat : cat.Split(new string[] { "\\Top\\" }, StringSplitOptions.None)[1];
+            var dirp = (dir.Contains(top) == false ? dir : dir.Split(new string[] { top }, StringSplitOptions.None)[1]);
+            string catp = cat.Contains(top) == false ? cat : cat.Split(new string[] { top }, StringSplitOptions.None)[1];
             // This uses the same depth rule as analyze, measured on the path relative to \Top\.
-            if (dirp.Split(new char[] { '\\' }).Length > leveldeep && dirp.Contains(":") == false)
+            if (dirp.Split(new char[] { Path.DirectorySeparatorChar }).Length > leveldeep && dirp.Contains(":") == false)
                 return;
             // Progress is printed at most once every 5 seconds.
             if (DateTime.Now.Subtract(lout).TotalSeconds > 5)
@@ -83,20 +85,20 @@ namespace CatgoryCorpusBuilder
                 // nothing to do.
                 if (psu == "")
                     return;
-                string p = (psu.Contains(@"\Top\") == false ? psu : psu.Split(new string[] { @"\Top\" }, StringSplitOptions.None)[1]);
-                // The part after \Top\ is split on backslashes, and more than leveldeep parts
+                string p = (psu.Contains(top) == false ? psu : psu.Split(new string[] { top }, StringSplitOptions.None)[1]);
+                // The part after \Top\ is split on path separators, and more than leveldeep parts
                 // means too deep, so the folder is skipped without queuing its children. For
                 // example, Arts\Music\Rock\Bands\X has 5 parts, which is more than 4. A remaining
                 // colon means \Top\ was absent and the path is still absolute, so the depth limit
                 // does not apply.
-                if (p.Split(new char[] { '\\' }).Length > leveldeep && p.Contains(":") == false)
+                if (p.Split(new char[] { Path.DirectorySeparatorChar }).Length > leveldeep && p.Contains(":") == false)
                     return;
                 // Indexing [1] needs \Top\ in the path. Without it this throws, and the outer
                 // handler waits for Enter.
-                Console.WriteLine(psu.Split(new string[] { @"\Top\" }, StringSplitOptions.None)[1] + " " + File.Exists(psu + @"\corpus.txt"));
+                Console.WriteLine(psu.Split(new string[] { top }, StringSplitOptions.None)[1] + " " + File.Exists(Path.Combine(psu, "corpus.txt")));
                 Console.WriteLine("=========================================================");
 
-                int parentsdepth = psu.Split(new string[] { @"\Top\" }, StringSplitOptions.None)[1].Split(new string[] { @"\" }, StringSplitOptions.None).Length;
+                int parentsdepth = psu.Split(new string[] { top }, StringSplitOptions.None)[1].Split(new string[] { Path.DirectorySeparatorChar.ToString() }, StringSplitOptions.None).Length;
                 var F = new Filter();
                 var Crp = new Corpus();
                 Console.WriteLine("Loading hits");
