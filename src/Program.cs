@@ -72,48 +72,48 @@ namespace CatgoryCorpusBuilder
             try
             {
 
-                string psu = "";
+                string dir = "";
                 lock (q)
                 {
                     try
                     {
-                        psu = q.Dequeue();
+                        dir = q.Dequeue();
                     }
                     catch (Exception) { }
                 }
                 // An empty string means Dequeue threw because the queue was empty, so there is
                 // nothing to do.
-                if (psu == "")
+                if (dir == "")
                     return;
-                string p = (psu.Contains(top) == false ? psu : psu.Split(new string[] { top }, StringSplitOptions.None)[1]);
+                string dirp = (dir.Contains(top) == false ? dir : dir.Split(new string[] { top }, StringSplitOptions.None)[1]);
                 // The part after \Top\ is split on path separators, and more than leveldeep parts
                 // means too deep, so the folder is skipped without queuing its children. For
                 // example, Arts\Music\Rock\Bands\X has 5 parts, which is more than 4. A remaining
                 // colon means \Top\ was absent and the path is still absolute, so the depth limit
                 // does not apply.
-                if (p.Split(new char[] { Path.DirectorySeparatorChar }).Length > leveldeep && p.Contains(":") == false)
+                if (dirp.Split(new char[] { Path.DirectorySeparatorChar }).Length > leveldeep && dirp.Contains(":") == false)
                     return;
                 // Indexing [1] needs \Top\ in the path. Without it this throws, and the outer
                 // handler waits for Enter.
-                Console.WriteLine(psu.Split(new string[] { top }, StringSplitOptions.None)[1] + " " + File.Exists(Path.Combine(psu, "corpus.txt")));
+                Console.WriteLine(dir.Split(new string[] { top }, StringSplitOptions.None)[1] + " " + File.Exists(Path.Combine(dir, "corpus.txt")));
                 Console.WriteLine("=========================================================");
 
-                int parentsdepth = psu.Split(new string[] { top }, StringSplitOptions.None)[1].Split(new string[] { Path.DirectorySeparatorChar.ToString() }, StringSplitOptions.None).Length;
+                int parentsdepth = dir.Split(new string[] { top }, StringSplitOptions.None)[1].Split(new string[] { Path.DirectorySeparatorChar.ToString() }, StringSplitOptions.None).Length;
                 var F = new Filter();
                 var Crp = new Corpus();
                 Console.WriteLine("Loading hits");
                 try
                 {
-                    loadrec(Crp, psu, psu, false);
+                    loadrec(Crp, dir, dir, false);
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex.Message);
                     Console.Write(ex.StackTrace);
                 }
-                Console.WriteLine("saving: " + psu);
+                Console.WriteLine("saving: " + dir);
 
-                foreach (var subdir in Directory.GetDirectories(psu))
+                foreach (var subdir in Directory.GetDirectories(dir))
                 {
                     // This cheap check outside the lock skips most duplicates. It is repeated
                     // under the lock because the queue may change in between.
