@@ -21,12 +21,11 @@ namespace CatgoryCorpusBuilder
             var works = Directory.GetDirectories(basedir);
             foreach (var w in works)
                 q.Enqueue(w);
-            Thread[] tojoint = new Thread[17];
             // Each analyze call dequeues one folder and enqueues its subfolders, so the walk is
             // breadth-first and ends when no folder is left.
             while (q.Count > 0)
             {
-                    analyze();
+                analyze();
             }
         }
         private static DateTime lout = DateTime.Now;
@@ -46,7 +45,7 @@ namespace CatgoryCorpusBuilder
             }
 
             var pages = Directory.GetFiles(dir, "page_*.txt");
-            List<string> done = new List<string>(); int ia = 0;
+            List<string> done = new List<string>();
             foreach (var p in pages)
             {
                 // The page_*.txt pattern also matches files ending in _Processed.txt, so those are
@@ -98,7 +97,6 @@ namespace CatgoryCorpusBuilder
                 Console.WriteLine(dir.Split(new string[] { top }, StringSplitOptions.None)[1] + " " + File.Exists(Path.Combine(dir, "corpus.txt")));
                 Console.WriteLine("=========================================================");
 
-                int parentsdepth = dir.Split(new string[] { top }, StringSplitOptions.None)[1].Split(new string[] { Path.DirectorySeparatorChar.ToString() }, StringSplitOptions.None).Length;
                 var F = new Filter();
                 var Crp = new Corpus();
                 Console.WriteLine("Loading hits");
